@@ -61,6 +61,12 @@ internal partial class Module1
 		return num;
 	}
 
+	internal static uint AddSurrogatePairCount(uint result, uint ch)
+	{
+		uint num = result + 2U;
+		return num;
+	}
+
 	/// <summary>
 	/// Every input byte counts as exactly one unit, with no multi-byte decoding, so this matches
 	/// WriteUtf16FromBytes, which widens each byte to one unit.
@@ -432,9 +438,56 @@ internal partial class Module1
 		return result;
 	}
 
+	/// <summary>
+	/// The new page holds at least 32768 bytes of data. It is linked after the current page, which
+	/// keeps its bytes used at 12, and becomes the allocator's page with size bytes used.
+	/// </summary>
+	internal static unsafe void* AllocateOutOfPage(pugi.impl.xml_allocator* allocator, uint size, pugi.impl.xml_memory_page** out_page)
+	{
+		void* memory = Module1.AllocateMemory(20U + (size > 32768U ? size : 32768U));
+		if (memory == null)
+		{
+			*(int*)out_page = 0;
+			return null;
+		}
+		pugi.impl.xml_memory_page* page = Module1.InitMemoryPage(memory);
+		pugi.impl.xml_memory_page* current = (pugi.impl.xml_memory_page*)(*(int*)allocator);
+		*(int*)page = *(int*)current;
+		*(int*)((byte*)current + 12) = *(int*)((byte*)allocator + 4);
+		*(int*)((byte*)current + 8) = (int)page;
+		*(int*)((byte*)page + 4) = (int)current;
+		*(int*)allocator = (int)page;
+		*(int*)((byte*)allocator + 4) = (int)size;
+		*(int*)((byte*)page + 12) = (int)size;
+		*(int*)out_page = (int)page;
+		return (void*)((byte*)page + 20);
+	}
+
 	internal static unsafe void* AllocateWithPage(pugi.impl.xml_allocator* allocator, uint size, pugi.impl.xml_memory_page** out_page)
 	{
 		return Module1.AllocateFromPage(allocator, size, out_page);
+	}
+
+	internal static unsafe pugi.xml_attribute_struct* AllocateAttribute(pugi.impl.xml_allocator* alloc)
+	{
+		pugi.impl.xml_memory_page* page = null;
+		void* memory = Module1.AllocateWithPage(alloc, 20U, &page);
+		if (memory == null)
+		{
+			return null;
+		}
+		return Module1.InitAttribute((pugi.xml_attribute_struct*)memory, page);
+	}
+
+	internal static unsafe pugi.xml_node_struct* AllocateNode(pugi.impl.xml_allocator* alloc, pugi.xml_node_type type)
+	{
+		pugi.impl.xml_memory_page* page = null;
+		void* memory = Module1.AllocateWithPage(alloc, 32U, &page);
+		if (memory == null)
+		{
+			return null;
+		}
+		return Module1.InitNode((pugi.xml_node_struct*)memory, page, type);
 	}
 
 	/// <summary>
@@ -537,6 +590,12 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool IsLittleEndian()
+	{
+		return BitConverter.IsLittleEndian;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool AreEquivalentEncodings(pugi.xml_encoding le, pugi.xml_encoding re)
 	{
 		int num;
@@ -587,6 +646,23 @@ internal partial class Module1
 	internal static unsafe void DestroyDocument(pugi.xml_document* document)
 	{
 		Module1.DestroyDocumentInternal(document);
+	}
+
+	/// <summary>
+	/// Frees the buffer at 4 and every page linked after the sentinel page at 8, then clears _root.
+	/// </summary>
+	internal static unsafe void DestroyDocumentInternal(pugi.xml_document* document)
+	{
+		Module1.FreeMemory((void*)(*(int*)((byte*)document + 4)));
+		*(int*)((byte*)document + 4) = 0;
+		pugi.impl.xml_memory_page* page = (pugi.impl.xml_memory_page*)(*(int*)((byte*)document + 8 + 8));
+		while (page != null)
+		{
+			pugi.impl.xml_memory_page* next = (pugi.impl.xml_memory_page*)(*(int*)((byte*)page + 8));
+			Module1.FreeMemory(page);
+			page = next;
+		}
+		*(int*)document = 0;
 	}
 
 	internal static unsafe pugi.xml_node* ResetNode(pugi.xml_node* node)
@@ -659,6 +735,20 @@ internal partial class Module1
 		return document;
 	}
 
+	/// <summary>
+	/// The sentinel page sits 8 bytes into the document and counts as full, so the first node opens
+	/// a real page. The document node in its data is _root and the page's owner.
+	/// </summary>
+	internal static unsafe void CreateDocumentRoot(pugi.xml_document* document)
+	{
+		pugi.impl.xml_memory_page* page = Module1.InitMemoryPage((void*)((byte*)document + 8));
+		*(int*)((byte*)page + 12) = 32768;
+		pugi.impl.xml_document_struct* root = Module1.InitDocumentStruct((pugi.impl.xml_document_struct*)((byte*)page + 20), page);
+		*(int*)((byte*)root + 20) = (int)root;
+		*(int*)page = (int)root;
+		*(int*)document = (int)root;
+	}
+
 	internal static unsafe int AddRefRequestHandler(FbsWrapper.CFbsRequestHandler* handler)
 	{
 		// handler points 48 bytes into the full object. The count lives 12 bytes past the object's
@@ -672,6 +762,16 @@ internal partial class Module1
 	{
 		int result = Module1.ReleaseRefCount((CefRefCount*)((byte*)handler - 48 + 12));
 		return result;
+	}
+
+	internal static unsafe int AddRefCount(CefRefCount* count)
+	{
+		return System.Threading.Interlocked.Increment(ref *(int*)count);
+	}
+
+	internal static unsafe int ReleaseRefCount(CefRefCount* count)
+	{
+		return System.Threading.Interlocked.Decrement(ref *(int*)count);
 	}
 
 	internal static unsafe void LockRequestHandler(FbsWrapper.CFbsRequestHandler* handler)
@@ -702,6 +802,14 @@ internal partial class Module1
 	{
 		Module1.DestructRequestHandler((FbsWrapper.CFbsRequestHandler*)((byte*)handler + 48));
 		Module1.DestroyCefBase((CefBase*)((byte*)handler + 48));
+	}
+
+	internal static unsafe void DestructRequestHandler(FbsWrapper.CFbsRequestHandler* handler)
+	{
+	}
+
+	internal static unsafe void DestroyCefBase(CefBase* @base)
+	{
 	}
 
 	internal static unsafe void DestroyRequestHandlerBase(CefRequestHandler* handler)
@@ -743,6 +851,10 @@ internal partial class Module1
 		Module1.DestroyCefBase((CefBase*)((byte*)adapter + 48));
 	}
 
+	internal static unsafe void DestructStreamAdapter(FbsWrapper.StreamAdapter* adapter)
+	{
+	}
+
 	internal static unsafe void DestroyReadHandlerStruct(CefReadHandler* handler)
 	{
 		Module1.DestroyReadHandler((CefReadHandler*)((byte*)handler + 8));
@@ -761,6 +873,40 @@ internal partial class Module1
 		Module1.FinishDownloadFile(handler);
 		Module1.fclose((_iobuf*)(*(int*)((byte*)handler + 20)));
 		*(int*)((byte*)handler + 20) = 0;
+	}
+
+	/// <summary>
+	/// The pending buffers at 24 are taken out under the lock, then written to the file at 20 in
+	/// order and deleted.
+	/// </summary>
+	internal static unsafe void FinishDownloadFile(FbsWrapper.CDownloadHandler* handler)
+	{
+		FbsWrapper.CDownloadHandler.AutoLock autoLock;
+		std.BufferPtrVector buffers = default(std.BufferPtrVector);
+		std.BufferPtrIterator iterator;
+		std.BufferPtrIterator end;
+		Module1.InitAutoLock(&autoLock, handler);
+		try
+		{
+			Module1.AssignVector(&buffers, (std.BufferPtrVector*)((byte*)handler + 24));
+			Module1.ClearVectorElements((std.BufferPtrVector*)((byte*)handler + 24));
+		}
+		finally
+		{
+			Module1.ExitAutoLock(&autoLock);
+		}
+		Module1.GetVectorBegin(&buffers, &iterator);
+		while (Module1.IteratorNotEquals((std.BufferPtrIteratorBase*)&iterator, (std.BufferPtrIteratorBase*)Module1.GetVectorEnd(&buffers, &end)))
+		{
+			std.CharVector* buffer = (std.CharVector*)(*(int*)Module1.VectorFirstElement(&iterator));
+			if (Module1.GetBufferSize(buffer) != 0U)
+			{
+				Module1.fwrite(Module1.GetBufferAt(buffer, 0U), 1U, Module1.GetBufferSize(buffer), (_iobuf*)(*(int*)((byte*)handler + 20)));
+			}
+			Module1.DeleteVectorBuffer(buffer, 1U);
+			Module1.IncrementIterator(&iterator);
+		}
+		Module1.ClearVector(&buffers);
 	}
 
 	internal static unsafe void CloseFile(_iobuf* file)
@@ -822,10 +968,37 @@ internal partial class Module1
 		return (void*)buffer;
 	}
 
+	internal static unsafe void DestroyBuffer(std.CharVector* buffer)
+	{
+		Module1.delete((void*)(*(int*)((byte*)buffer + 12)));
+		*(int*)((byte*)buffer + 12) = 0;
+		*(int*)((byte*)buffer + 16) = 0;
+		*(int*)((byte*)buffer + 20) = 0;
+	}
+
 	internal static unsafe void DestroyDownloadHandler(FbsWrapper.CDownloadHandler* handler)
 	{
 		Module1.DestructDownloadHandler((FbsWrapper.CDownloadHandler*)((byte*)handler + 84));
 		Module1.DestroyCefBase((CefBase*)((byte*)handler + 84));
+	}
+
+	/// <summary>
+	/// handler points 84 bytes into the object. Buffers still pending are deleted unwritten, and a
+	/// file still open is closed.
+	/// </summary>
+	internal static unsafe void DestructDownloadHandler(FbsWrapper.CDownloadHandler* handler)
+	{
+		byte* start = (byte*)handler - 84;
+		for (int element = *(int*)(start + 24 + 12); element != *(int*)(start + 24 + 16); element += 4)
+		{
+			Module1.DeleteVectorBuffer((std.CharVector*)(*(int*)element), 1U);
+		}
+		Module1.ClearVector((std.BufferPtrVector*)(start + 24));
+		if (*(int*)(start + 20) != 0)
+		{
+			Module1.CloseFile((_iobuf*)(*(int*)(start + 20)));
+			*(int*)(start + 20) = 0;
+		}
 	}
 
 	internal static unsafe void DestroyCefDownloadHandlerStruct(CefDownloadHandler* handler)
@@ -837,6 +1010,10 @@ internal partial class Module1
 	internal static unsafe void DestroyStringStream(std.StringStream* stream)
 	{
 		Module1.DestroyStringStreamBase((std.StringStreamBase*)stream);
+	}
+
+	internal static unsafe void DestroyStringStreamBase(std.StringStreamBase* stream)
+	{
 	}
 
 	internal static unsafe NativeStringHandle* AssignString(NativeStringHandle* target, ListItem* str)
@@ -982,6 +1159,18 @@ internal partial class Module1
 		return result;
 	}
 
+	internal static unsafe std.CharVector** CopyRange(std.CharVector** _First, std.CharVector** _Last, std.CharVector** _Dest)
+	{
+		uint bytes = (uint)((byte*)_Last - (byte*)_First);
+		Module1.memmove(_Dest, _First, bytes);
+		return (std.CharVector**)((byte*)_Dest + bytes);
+	}
+
+	internal static unsafe std.CharVector** UninitializedCopy(std.BufferPtrVector* vector, std.CharVector** _First, std.CharVector** _Last, std.CharVector** _Dest)
+	{
+		return Module1.CopyRange(_First, _Last, _Dest);
+	}
+
 	internal static unsafe std.BufferPtrIterator* GetVectorBegin(std.BufferPtrVector* vector, std.BufferPtrIterator* iterator)
 	{
 		Module1.InitIterator(iterator, (std.CharVector**)(*(int*)((byte*)vector + 12)), (std._Container_base_aux*)vector);
@@ -991,6 +1180,13 @@ internal partial class Module1
 	internal static unsafe std.BufferPtrIterator* GetVectorEnd(std.BufferPtrVector* vector, std.BufferPtrIterator* iterator)
 	{
 		Module1.InitIterator(iterator, (std.CharVector**)(*(int*)((byte*)vector + 16)), (std._Container_base_aux*)vector);
+		return iterator;
+	}
+
+	internal static unsafe std.BufferPtrIterator* InitIterator(std.BufferPtrIterator* iterator, std.CharVector** _Ptr, std._Container_base_aux* container)
+	{
+		*(int*)iterator = (int)container;
+		*(int*)((byte*)iterator + 4) = (int)_Ptr;
 		return iterator;
 	}
 
@@ -1014,10 +1210,20 @@ internal partial class Module1
 		return Module1.DereferenceIterator((std.BufferPtrIteratorBase*)iterator);
 	}
 
+	internal static unsafe std.CharVector** DereferenceIterator(std.BufferPtrIteratorBase* iterator)
+	{
+		return (std.CharVector**)(*(int*)((byte*)iterator + 4));
+	}
+
 	internal static unsafe std.BufferPtrIterator* IncrementIterator(std.BufferPtrIterator* iterator)
 	{
 		Module1.AdvanceIterator((std.BufferPtrIteratorBase*)iterator);
 		return iterator;
+	}
+
+	internal static unsafe void AdvanceIterator(std.BufferPtrIteratorBase* iterator)
+	{
+		*(int*)((byte*)iterator + 4) = *(int*)((byte*)iterator + 4) + 4;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -1033,6 +1239,12 @@ internal partial class Module1
 			num = 0;
 		}
 		return num != 0;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static unsafe bool IteratorEquals(std.BufferPtrIteratorBase* iterator, std.BufferPtrIteratorBase* _Right)
+	{
+		return *(int*)((byte*)iterator + 4) == *(int*)((byte*)_Right + 4);
 	}
 
 	internal static unsafe uint GetBufferSize(std.CharVector* buffer)
@@ -1069,14 +1281,28 @@ internal partial class Module1
 		return Module1.AssignSelf(target, *(int*)source);
 	}
 
+	internal static unsafe HandleBase* AssignSelf(HandleBase* target, int source)
+	{
+		*(int*)target = source;
+		return target;
+	}
+
 	internal static unsafe void DestroyVectorProxy(std.VectorProxy* proxy)
 	{
 		Module1.DestroyVectorProxyBase((std.VectorProxyBase*)proxy);
 	}
 
+	internal static unsafe void DestroyVectorProxyBase(std.VectorProxyBase* proxy)
+	{
+	}
+
 	internal static unsafe void DestroyIcStorage(std.StorageHolder* storage)
 	{
 		Module1.DestroyStorage((std.Storage*)storage);
+	}
+
+	internal static unsafe void DestroyStorage(std.Storage* storage)
+	{
 	}
 
 	internal static unsafe void DestroyHtStorage(std.ProxyStorage* storage)
@@ -1099,6 +1325,10 @@ internal partial class Module1
 		Module1.DestroyProxyCore((std.ProxyCore*)proxy);
 	}
 
+	internal static unsafe void DestroyProxyCore(std.ProxyCore* proxy)
+	{
+	}
+
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static unsafe bool SetStringFromSource(NativeStringHandle* target, ListItem* str)
 	{
@@ -1110,6 +1340,61 @@ internal partial class Module1
 		}
 		Module1.PrepareString(target);
 		return Module1.CopyItemTo(str, *(int*)((byte*)target + 4));
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static unsafe bool IsItemEmpty(ListItem* item)
+	{
+		return *(int*)((byte*)item + 4) == 0;
+	}
+
+	/// <summary>
+	/// A handle without a CEF string at 4 gets a zeroed one that it owns (flag at 8): characters at
+	/// 0, length at 4.
+	/// </summary>
+	internal static unsafe void PrepareString(NativeStringHandle* handle)
+	{
+		if (*(int*)((byte*)handle + 4) == 0)
+		{
+			byte* str = (byte*)Module1.AllocateMemory(12U);
+			*(int*)str = 0;
+			*(int*)(str + 4) = 0;
+			*(int*)(str + 8) = 0;
+			*(int*)((byte*)handle + 4) = (int)str;
+			*(byte*)((byte*)handle + 8) = 1;
+		}
+	}
+
+	/// <summary>
+	/// str is the CEF string's address. Its old characters are freed and the item's are copied
+	/// with a terminating 0.
+	/// </summary>
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static unsafe bool CopyItemTo(ListItem* item, int str)
+	{
+		int length = *(int*)((byte*)item + 4);
+		char* chars = (char*)Module1.AllocateMemory((uint)(length + 1) * 2U);
+		if (chars == null)
+		{
+			return false;
+		}
+		Module1.memmove(chars, (void*)(*(int*)item), (uint)length * 2U);
+		chars[length] = '\0';
+		Module1.FreeMemory((void*)(*(int*)str));
+		*(int*)str = (int)chars;
+		*(int*)(str + 4) = length;
+		return true;
+	}
+
+	internal static unsafe void ClearString(NativeStringHandle* handle)
+	{
+		int str = *(int*)((byte*)handle + 4);
+		if (str != 0)
+		{
+			Module1.FreeMemory((void*)(*(int*)str));
+			*(int*)str = 0;
+			*(int*)(str + 4) = 0;
+		}
 	}
 
 	internal static unsafe CefRequest* GetRequestHandle(NativeVectorHandle* holder)
@@ -1168,9 +1453,45 @@ internal partial class Module1
 		return num != 0;
 	}
 
+	internal static unsafe uint GetMaxSize(std.BufferPtrVector* vector)
+	{
+		return 1073741823U;
+	}
+
+	internal static void ThrowLengthError()
+	{
+		throw new InvalidOperationException("vector<T> too long");
+	}
+
+	internal static unsafe std.CharVector** AllocateElements(NativeSpanHandle* allocator, uint count)
+	{
+		return (std.CharVector**)Module1.AllocateMemory(count * 4U);
+	}
+
+	internal static unsafe void DeallocateElements(NativeSpanHandle* allocator, std.CharVector** ptr, uint count)
+	{
+		Module1.delete((void*)ptr);
+	}
+
 	internal static unsafe void RemoveVectorRange(std.BufferPtrVector* vector, std.CharVector** _First, std.CharVector** _Last)
 	{
 		Module1.DestroyRange(_First, _Last, (NativeSpanHandle*)((byte*)vector + 8));
+	}
+
+	/// <summary>
+	/// The elements are raw pointers: there is nothing to destroy.
+	/// </summary>
+	internal static unsafe void DestroyRange(std.CharVector** _First, std.CharVector** _Last, NativeSpanHandle* allocator)
+	{
+	}
+
+	/// <summary>
+	/// Empties the vector and keeps its storage.
+	/// </summary>
+	internal static unsafe void ClearVectorElements(std.BufferPtrVector* vector)
+	{
+		Module1.RemoveVectorRange(vector, (std.CharVector**)(*(int*)((byte*)vector + 12)), (std.CharVector**)(*(int*)((byte*)vector + 16)));
+		*(int*)((byte*)vector + 16) = *(int*)((byte*)vector + 12);
 	}
 
 	internal static unsafe void ClearVector(std.BufferPtrVector* vector)
@@ -1193,6 +1514,14 @@ internal partial class Module1
 		Module1.UninitializedFill(_Ptr, _Count, _Val, (NativeSpanHandle*)((byte*)vector + 8));
 		std.CharVector** result = (std.CharVector**)((byte*)_Ptr + (int)(_Count * 4U));
 		return result;
+	}
+
+	internal static unsafe void UninitializedFill(std.CharVector** _Ptr, uint _Count, std.CharVector** _Val, NativeSpanHandle* allocator)
+	{
+		for (uint i = 0U; i < _Count; i += 1U)
+		{
+			*(int*)((byte*)_Ptr + (int)(i * 4U)) = *(int*)_Val;
+		}
 	}
 
 	internal static unsafe NativeSpanHandle* IdentityHn(NativeSpanHandle* handle)

@@ -4,6 +4,10 @@ using System.Runtime.InteropServices;
 
 namespace FbsWrapper {
     public class CefRequestWrapper : IRequest, IDisposable {
+        internal CefRequestWrapper(go wrappedRequest) {
+            _wrappedRequest = wrappedRequest;
+        }
+
         public void ReleaseManagedResources() {
         }
 

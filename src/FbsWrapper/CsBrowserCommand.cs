@@ -14,6 +14,21 @@ namespace FbsWrapper
         protected static Thread thread = null;
         protected MethodInfo methodInfo = null;
         protected List<object> parameters = null;
+        internal CsBrowserCommand(MethodInfo methodInfo, params object[] parameters)
+        {
+            this.methodInfo = methodInfo;
+            this.parameters = new List<object>(parameters);
+            lock (InvokationList)
+            {
+                InvokationList.Enqueue(this);
+                if (thread == null)
+                {
+                    thread = new Thread(QueueInvoker);
+                    thread.IsBackground = true;
+                    thread.Start();
+                }
+            }
+        }
         protected static void InvokeAsync(object state)
         {
             CsBrowserCommand proxyObj = null;
@@ -62,7 +77,7 @@ namespace FbsWrapper
                         // Drains everything queued so far before sleeping again.
                         while (CsBrowserCommand.InvokationList.Count > 0)
                         {
-                            CsBrowserCommand.InvokationList.Dequeue().InvokeAsync();
+                            InvokeAsync(CsBrowserCommand.InvokationList.Dequeue());
                         }
                     }
                     Thread.Sleep(20);

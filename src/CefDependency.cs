@@ -1,0 +1,10 @@
+namespace CefDependency
+{
+	public interface IRequest
+	{
+	}
+
+	public class CefHijack
+	{
+	}
+}
