@@ -1296,7 +1296,7 @@ internal partial class Module1
 	{
 	}
 
-	internal static unsafe void DestroyIcStorage(std.StorageHolder* storage)
+	internal static unsafe void DestroyStorageHolder(std.StorageHolder* storage)
 	{
 		Module1.DestroyStorage((std.Storage*)storage);
 	}
@@ -1305,22 +1305,22 @@ internal partial class Module1
 	{
 	}
 
-	internal static unsafe void DestroyHtStorage(std.ProxyStorage* storage)
+	internal static unsafe void DestroyProxyStorage(std.ProxyStorage* storage)
 	{
-		Module1.DestroyHuProxy((std.OuterProxy*)storage);
+		Module1.DestroyOuterProxy((std.OuterProxy*)storage);
 	}
 
-	internal static unsafe void DestroyHuProxy(std.OuterProxy* proxy)
+	internal static unsafe void DestroyOuterProxy(std.OuterProxy* proxy)
 	{
-		Module1.DestroyHvProxy((std.MiddleProxy*)proxy);
+		Module1.DestroyMiddleProxy((std.MiddleProxy*)proxy);
 	}
 
-	internal static unsafe void DestroyHvProxy(std.MiddleProxy* proxy)
+	internal static unsafe void DestroyMiddleProxy(std.MiddleProxy* proxy)
 	{
-		Module1.DestroyHwProxy((std.InnerProxy*)proxy);
+		Module1.DestroyInnerProxy((std.InnerProxy*)proxy);
 	}
 
-	internal static unsafe void DestroyHwProxy(std.InnerProxy* proxy)
+	internal static unsafe void DestroyInnerProxy(std.InnerProxy* proxy)
 	{
 		Module1.DestroyProxyCore((std.ProxyCore*)proxy);
 	}
@@ -1524,7 +1524,7 @@ internal partial class Module1
 		}
 	}
 
-	internal static unsafe NativeSpanHandle* IdentityHn(NativeSpanHandle* handle)
+	internal static unsafe NativeSpanHandle* IdentitySpanHandle(NativeSpanHandle* handle)
 	{
 		return handle;
 	}
