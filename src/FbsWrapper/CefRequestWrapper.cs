@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 
 namespace FbsWrapper {
     public class CefRequestWrapper : IRequest, IDisposable {
-        internal CefRequestWrapper(go wrappedRequest) {
+        internal CefRequestWrapper(CefRequestHolder wrappedRequest) {
             _wrappedRequest = wrappedRequest;
         }
 
@@ -29,7 +29,7 @@ namespace FbsWrapper {
             GC.SuppressFinalize(this);
         }
 
-        private readonly go _wrappedRequest;
+        private readonly CefRequestHolder _wrappedRequest;
     }
 
 }

@@ -77,7 +77,7 @@ namespace FbsWrapper.Tests
         {
             CefRequest* request = (CefRequest*)Native.Zeroed(8);
             *(int*)((byte*)request + 4) = 2;
-            CefRequestWrapper wrapper = new CefRequestWrapper(new go(request));
+            CefRequestWrapper wrapper = new CefRequestWrapper(new CefRequestHolder(request));
             wrapper.Dispose();
             Assert.Equal(1, *(int*)((byte*)request + 4));
             wrapper.Dispose();

@@ -5,11 +5,11 @@ namespace FbsWrapper
     /// <summary>
     /// Holds a native CefRequest for CefRequestWrapper and releases it once.
     /// </summary>
-    internal unsafe class go : IDisposable
+    internal unsafe class CefRequestHolder : IDisposable
     {
         private CefRequest* request;
 
-        internal go(CefRequest* request)
+        internal CefRequestHolder(CefRequest* request)
         {
             this.request = request;
         }
