@@ -13,18 +13,18 @@ namespace FbsWrapper
 
         private unsafe IBrowserContext* m_pBrowserWindow;
 
-        private void dug()
+        private void ReleaseManagedResources()
         {
         }
 
         /// <summary>
         /// True means a call from Dispose(); U1 marshals the flag as one byte.
         /// </summary>
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool a)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            if (a)
+            if (disposing)
             {
-                dug();
+                ReleaseManagedResources();
             }
         }
         #region IDisposable Members
