@@ -30,8 +30,7 @@ internal partial class Module1
 	internal static uint SwapBytes32(uint value)
 	{
 		// Reverses the byte order, for example 0x11223344 becomes 0x44332211.
-		uint num = (value & 255U) << 24 | (value & 65280U) << 8 | (value & 16711680U) >> 8 | value >> 24;
-		return num;
+		return (value & 255U) << 24 | (value & 65280U) << 8 | (value & 16711680U) >> 8 | value >> 24;
 	}
 
 	internal static unsafe ushort* WriteUtf16FromUtf32Swapped(uint* data, uint size, ushort* result, pugi.impl.utf16_writer writer)
@@ -57,14 +56,12 @@ internal partial class Module1
 
 	internal static uint IncrementCounter(uint result, uint ch)
 	{
-		uint num = result + 1U;
-		return num;
+		return result + 1U;
 	}
 
 	internal static uint AddSurrogatePairCount(uint result, uint ch)
 	{
-		uint num = result + 2U;
-		return num;
+		return result + 2U;
 	}
 
 	/// <summary>
@@ -98,7 +95,7 @@ internal partial class Module1
 		uint byteOrderMark = 65279U;
 		char* result;
 		// Only one leading 0xFEFF is skipped.
-		if (*s == (char)(ushort)byteOrderMark)
+		if (*s == (char)byteOrderMark)
 		{
 			result = s + 1;
 		}
@@ -460,7 +457,7 @@ internal partial class Module1
 		*(int*)((byte*)allocator + 4) = (int)size;
 		*(int*)((byte*)page + 12) = (int)size;
 		*(int*)out_page = (int)page;
-		return (void*)((byte*)page + 20);
+		return (byte*)page + 20;
 	}
 
 	internal static unsafe void* AllocateWithPage(pugi.impl.xml_allocator* allocator, uint size, pugi.impl.xml_memory_page** out_page)
@@ -538,17 +535,8 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static unsafe bool IsParseSuccess(pugi.xml_parse_result* parseResult)
 	{
-		int num;
 		// Status 0 means success.
-		if (*(int*)parseResult == 0)
-		{
-			num = 1;
-		}
-		else
-		{
-			num = 0;
-		}
-		return num != 0;
+		return *(int*)parseResult == 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -556,9 +544,8 @@ internal partial class Module1
 	{
 		while (node != null)
 		{
-			// Low bits hold type - 1, so this matches type 2, pugixml's node_element. The walk
-			// follows next-sibling links only.
-			if ((*(int*)node & 7) + 1 == 2)
+			// Low bits hold type - 1. The walk follows next-sibling links only.
+			if ((pugi.xml_node_type)((*(int*)node & 7) + 1) == pugi.xml_node_type.node_element)
 			{
 				return true;
 			}
@@ -598,19 +585,10 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool AreEquivalentEncodings(pugi.xml_encoding le, pugi.xml_encoding re)
 	{
-		int num;
-		if ((le != pugi.xml_encoding.encoding_utf16_be || re != pugi.xml_encoding.encoding_utf16_le)
+		return !((le != pugi.xml_encoding.encoding_utf16_be || re != pugi.xml_encoding.encoding_utf16_le)
 			&& (le != pugi.xml_encoding.encoding_utf16_le || re != pugi.xml_encoding.encoding_utf16_be)
 			&& (le != pugi.xml_encoding.encoding_utf32_be || re != pugi.xml_encoding.encoding_utf32_le)
-			&& (le != pugi.xml_encoding.encoding_utf32_le || re != pugi.xml_encoding.encoding_utf32_be))
-		{
-			num = 0;
-		}
-		else
-		{
-			num = 1;
-		}
-		return num != 0;
+			&& (le != pugi.xml_encoding.encoding_utf32_le || re != pugi.xml_encoding.encoding_utf32_be));
 	}
 
 	/// <summary>
@@ -754,14 +732,12 @@ internal partial class Module1
 		// handler points 48 bytes into the full object. The count lives 12 bytes past the object's
 		// start. Pointers are stored in 32-bit fields throughout, so these offsets hold only in a
 		// 32-bit process.
-		int result = Module1.AddRefCount((CefRefCount*)((byte*)handler - 48 + 12));
-		return result;
+		return Module1.AddRefCount((CefRefCount*)((byte*)handler - 48 + 12));
 	}
 
 	internal static unsafe int ReleaseRequestHandler(FbsWrapper.CFbsRequestHandler* handler)
 	{
-		int result = Module1.ReleaseRefCount((CefRefCount*)((byte*)handler - 48 + 12));
-		return result;
+		return Module1.ReleaseRefCount((CefRefCount*)((byte*)handler - 48 + 12));
 	}
 
 	internal static unsafe int AddRefCount(CefRefCount* count)
@@ -792,10 +768,9 @@ internal partial class Module1
 		Module1.ReleaseRequestHandlerMembers((FbsWrapper.CFbsRequestHandler*)((byte*)handler - 48));
 		if ((flags & 1U) != 0U)
 		{
-			Module1.delete((void*)((byte*)handler - 48));
+			Module1.delete((byte*)handler - 48);
 		}
-		void* result = (void*)((byte*)handler - 48);
-		return result;
+		return (byte*)handler - 48;
 	}
 
 	internal static unsafe void ReleaseRequestHandlerMembers(FbsWrapper.CFbsRequestHandler* handler)
@@ -831,14 +806,12 @@ internal partial class Module1
 	{
 		// The stream adapter interface sits 48 bytes in, and its count is at 40 from the object's
 		// start.
-		int result = Module1.AddRefCount((CefRefCount*)((byte*)adapter - 48 + 40));
-		return result;
+		return Module1.AddRefCount((CefRefCount*)((byte*)adapter - 48 + 40));
 	}
 
 	internal static unsafe int ReleaseStreamAdapter(FbsWrapper.StreamAdapter* adapter)
 	{
-		int result = Module1.ReleaseRefCount((CefRefCount*)((byte*)adapter - 48 + 40));
-		return result;
+		return Module1.ReleaseRefCount((CefRefCount*)((byte*)adapter - 48 + 40));
 	}
 
 	internal static unsafe void DestroyReadHandler(CefReadHandler* handler)
@@ -918,14 +891,12 @@ internal partial class Module1
 	{
 		// The download handler interface sits 84 bytes in, and its count is at 48 from the
 		// object's start.
-		int result = Module1.AddRefCount((CefRefCount*)((byte*)handler - 84 + 48));
-		return result;
+		return Module1.AddRefCount((CefRefCount*)((byte*)handler - 84 + 48));
 	}
 
 	internal static unsafe int ReleaseDownloadHandler(FbsWrapper.CDownloadHandler* handler)
 	{
-		int result = Module1.ReleaseRefCount((CefRefCount*)((byte*)handler - 84 + 48));
-		return result;
+		return Module1.ReleaseRefCount((CefRefCount*)((byte*)handler - 84 + 48));
 	}
 
 	/// <summary>
@@ -963,9 +934,9 @@ internal partial class Module1
 		Module1.DestroyBuffer(buffer);
 		if ((flags & 1U) != 0U)
 		{
-			Module1.delete((void*)buffer);
+			Module1.delete(buffer);
 		}
-		return (void*)buffer;
+		return buffer;
 	}
 
 	internal static unsafe void DestroyBuffer(std.CharVector* buffer)
@@ -1035,7 +1006,7 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal static unsafe GCHandleRef* AllocNullGCHandle(GCHandleRef* handle)
 	{
-		IntPtr ptr = (IntPtr)GCHandle.Alloc((object)null);
+		IntPtr ptr = (IntPtr)GCHandle.Alloc(null);
 		*(int*)handle = (int)ptr.ToPointer();
 		return handle;
 	}
@@ -1045,9 +1016,8 @@ internal partial class Module1
 	{
 		// Allocates a second handle to the same target. Both handles must be freed on their own.
 		IntPtr ptr = new IntPtr(*(int*)source);
-		IntPtr ptr2;
 		GCHandle gcHandle = (GCHandle)ptr;
-		ptr2 = (IntPtr)GCHandle.Alloc(gcHandle.Target);
+		IntPtr ptr2 = (IntPtr)GCHandle.Alloc(gcHandle.Target);
 		*(int*)handle = (int)ptr2.ToPointer();
 		return handle;
 	}
@@ -1067,8 +1037,7 @@ internal partial class Module1
 		IntPtr ptr = new IntPtr(*(int*)handle);
 		GCHandle gcHandle = (GCHandle)ptr;
 		gcHandle.Target = target;
-		GCHandleRef* result = handle;
-		return result;
+		return handle;
 	}
 
 	/// <summary>
@@ -1076,13 +1045,11 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe GCHandleRef* CopyGCHandleTarget(GCHandleRef* handle, GCHandleRef* source)
 	{
-		CefDependency.CefHijack cefHijack = null;
-		cefHijack = Module1.GetGCHandleTarget(source);
+		CefDependency.CefHijack cefHijack = Module1.GetGCHandleTarget(source);
 		IntPtr ptr = new IntPtr(*(int*)handle);
 		GCHandle gcHandle = (GCHandle)ptr;
 		gcHandle.Target = cefHijack;
-		GCHandleRef* result = handle;
-		return result;
+		return handle;
 	}
 
 	internal static unsafe CefDependency.CefHijack GetGCHandleTarget(GCHandleRef* handle)
@@ -1101,7 +1068,7 @@ internal partial class Module1
 
 	internal static unsafe StreamHandle* AllocStreamHandle(StreamHandle* handle, Stream stream)
 	{
-		IntPtr ptr = (IntPtr)GCHandle.Alloc((object)stream);
+		IntPtr ptr = (IntPtr)GCHandle.Alloc(stream);
 		*(int*)handle = (int)ptr.ToPointer();
 		return handle;
 	}
@@ -1193,16 +1160,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static unsafe bool IsVectorEmpty(std.BufferPtrVector* vector)
 	{
-		int num;
-		if (Module1.GetVectorCount(vector) == 0U)
-		{
-			num = 1;
-		}
-		else
-		{
-			num = 0;
-		}
-		return num != 0;
+		return Module1.GetVectorCount(vector) == 0U;
 	}
 
 	internal static unsafe std.CharVector** VectorFirstElement(std.BufferPtrIterator* iterator)
@@ -1229,16 +1187,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static unsafe bool IteratorNotEquals(std.BufferPtrIteratorBase* iterator, std.BufferPtrIteratorBase* _Right)
 	{
-		int num;
-		if (!Module1.IteratorEquals(iterator, _Right))
-		{
-			num = 1;
-		}
-		else
-		{
-			num = 0;
-		}
-		return num != 0;
+		return !Module1.IteratorEquals(iterator, _Right);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -1262,8 +1211,7 @@ internal partial class Module1
 		{
 			_invalid_parameter_noinfo();
 		}
-		sbyte* result = (sbyte*)(*(int*)((byte*)buffer + 12) + (int)_Pos);
-		return result;
+		return (sbyte*)(*(int*)((byte*)buffer + 12) + (int)_Pos);
 	}
 
 	internal static unsafe CefDownloadHandler* GetDownloadHandlerPtr(DownloadHolder* holder)
@@ -1470,7 +1418,7 @@ internal partial class Module1
 
 	internal static unsafe void DeallocateElements(NativeSpanHandle* allocator, std.CharVector** ptr, uint count)
 	{
-		Module1.delete((void*)ptr);
+		Module1.delete(ptr);
 	}
 
 	internal static unsafe void RemoveVectorRange(std.BufferPtrVector* vector, std.CharVector** _First, std.CharVector** _Last)
@@ -1512,8 +1460,7 @@ internal partial class Module1
 	internal static unsafe std.CharVector** InsertVectorRange(std.BufferPtrVector* vector, std.CharVector** _Ptr, uint _Count, std.CharVector** _Val)
 	{
 		Module1.UninitializedFill(_Ptr, _Count, _Val, (NativeSpanHandle*)((byte*)vector + 8));
-		std.CharVector** result = (std.CharVector**)((byte*)_Ptr + (int)(_Count * 4U));
-		return result;
+		return (std.CharVector**)((byte*)_Ptr + (int)(_Count * 4U));
 	}
 
 	internal static unsafe void UninitializedFill(std.CharVector** _Ptr, uint _Count, std.CharVector** _Val, NativeSpanHandle* allocator)
