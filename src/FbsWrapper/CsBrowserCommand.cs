@@ -33,7 +33,6 @@ namespace FbsWrapper
         {
             CsBrowserCommand proxyObj = null;
             object[] parms = null;
-            Exception ex = null;
             //使用QueueInvoler进行调用会产生一个问题，如果FbsView没有初始
             //化完成，调用会失败，此处进行强制等待，以解决此问题
             while (FBS.FunctionLibrary.FbsMainView == null)
@@ -57,10 +56,9 @@ namespace FbsWrapper
             }
             catch (Exception exception)
             {
-                ex = exception;
                 // Failures are logged and not rethrown, so one failing command does not stop the
                 // rest.
-                Logger.Logger.GetLogger("CsBrowserCommand::InvokeAsync").Error("接口" + proxyObj.methodInfo.Name + "调用失败，", ex);
+                Logger.Logger.GetLogger("CsBrowserCommand::InvokeAsync").Error("接口" + proxyObj.methodInfo.Name + "调用失败，", exception);
             }
         }
         protected static void QueueInvoker()

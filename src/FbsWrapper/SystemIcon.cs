@@ -16,8 +16,7 @@ namespace FbsWrapper
         /// <param name="withDot">扩展名前是否包含 "."</param>
         private string GetExtension(string name, bool withDot)
         {
-            FileInfo fileInfo = null;
-            fileInfo = new FileInfo(name);
+            FileInfo fileInfo = new FileInfo(name);
             if (withDot)
             {
                 // With the dot requested the extension comes back as is, so "a.txt" gives ".txt"
